@@ -252,16 +252,17 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>
+    /// Only the place of a window is kept; nothing is drawn at a size.
+    /// </summary>
     public struct Rect
     {
-        public float x, y, width, height;
+        public float x, y;
 
         public Rect(float x, float y, float width, float height)
         {
             this.x = x;
             this.y = y;
-            this.width = width;
-            this.height = height;
         }
     }
 
