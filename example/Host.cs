@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BesiegeDeformation;
 using UnityEngine;
 
 namespace BesiegeDeformation.Example
@@ -14,7 +13,7 @@ namespace BesiegeDeformation.Example
     /// </summary>
     public class Host
     {
-        public BesiegeModLoader mod;
+        private BesiegeModLoader mod;
 
         public Host()
         {
