@@ -49,20 +49,20 @@ namespace BesiegeDeformation
             {
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Brush Size: ");
-                brushSize = int.Parse(GUILayout.TextField(brushSize.ToString()));
+                brushSize = int.TryParse(GUILayout.TextField(brushSize.ToString()), out int size) ? size : brushSize;
                 GUILayout.EndHorizontal();
             }
             if(brushType == 1)
             {
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Brush Speed: ");
-                brushSpeed = int.Parse(GUILayout.TextField(brushSpeed.ToString()));
+                brushSpeed = int.TryParse(GUILayout.TextField(brushSpeed.ToString()), out int speed) ? speed : brushSpeed;
                 GUILayout.EndHorizontal();
             }else if(brushType == 2)
             {
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Brush Height: ");
-                brushHeight = int.Parse(GUILayout.TextField(brushHeight.ToString()));
+                brushHeight = int.TryParse(GUILayout.TextField(brushHeight.ToString()), out int height) ? height : brushHeight;
                 GUILayout.EndHorizontal();
             }
             if(brushType == 1)
@@ -132,9 +132,9 @@ namespace BesiegeDeformation
             saveText = GUILayout.TextField(saveText);
             GUILayout.EndHorizontal();
             GUILayout.BeginHorizontal();
-            if (GUILayout.Button("Load Terrain"))
+            // A name with no saved file under Mods loads nothing.
+            if (GUILayout.Button("Load Terrain") && File.Exists(Application.dataPath + "/Mods/" + loadText + ".dat"))
             {
-                // FileMode.Open requires the named file to exist under Mods.
                 using (BinaryReader reader = new BinaryReader(new FileStream(Application.dataPath + "/Mods/" + loadText + ".dat", FileMode.Open)))
                 {
                     int rows = reader.ReadInt32();
@@ -244,6 +244,12 @@ namespace BesiegeDeformation
                         // heightmap that TerrainData uses.
                         int Y = Mathf.RoundToInt(((hit.point.z - terrainFinal.transform.position.z) / terrain.size.z) * terrain.heightmapWidth);
 
+                        // A patch reaching outside the heightmap is left alone; the lower brush
+                        // below aims at the same patch, so the frame ends here.
+                        if (X < 0 || Y < 0 || X + brushSize > terrain.heightmapWidth || Y + brushSize > terrain.heightmapHeight)
+                        {
+                            return;
+                        }
                         float[,] heights = terrain.GetHeights(X, Y, brushSize, brushSize);
                         for (int i = 0; i < brushSize; i++)
                         {
@@ -267,6 +273,10 @@ namespace BesiegeDeformation
                         int x = Mathf.RoundToInt(((hit.point.x - terrainFinal.transform.position.x) / terrain.size.x) * terrain.heightmapWidth);
                         int y = Mathf.RoundToInt(((hit.point.z - terrainFinal.transform.position.z) / terrain.size.z) * terrain.heightmapWidth);
 
+                        if (x < 0 || y < 0 || x + brushSize > terrain.heightmapWidth || y + brushSize > terrain.heightmapHeight)
+                        {
+                            return;
+                        }
                         float[,] heights = terrain.GetHeights(x, y, brushSize, brushSize);
                         for (int i = 0; i < brushSize; i++)
                         {
@@ -290,6 +300,10 @@ namespace BesiegeDeformation
                         int X = Mathf.RoundToInt(((hit.point.x - terrainFinal.transform.position.x) / terrain.size.x) * terrain.heightmapWidth);
                         int Y = Mathf.RoundToInt(((hit.point.z - terrainFinal.transform.position.z) / terrain.size.z) * terrain.heightmapWidth);
 
+                        if (X < 0 || Y < 0 || X + brushSize > terrain.heightmapWidth || Y + brushSize > terrain.heightmapHeight)
+                        {
+                            return;
+                        }
                         float[,] heights = terrain.GetHeights(X, Y, brushSize, brushSize);
                         for (int i = 0; i < brushSize; i++)
                         {

@@ -88,6 +88,11 @@ namespace BesiegeDeformation.Tests
             Assert.Equal(25, Samples("0 0 330 330").Count(s => s != "0.500"));
             Run("release LeftControl 1", "hold RightControl 2", "frame");
             Assert.All(Samples("66 66 5 5"), s => Assert.Equal("0.502", s));
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            Run("mouse 199 199", "frame", "mouse -400 0", "frame");
+            Assert.Equal("", log.ToString());
+            Assert.Equal(25, Samples("0 0 330 330").Count(s => s != "0.500"));
         }
 
         [Fact]
@@ -132,14 +137,14 @@ namespace BesiegeDeformation.Tests
         }
 
         [Fact]
-        public void BadInputIsLoggedAndChangesNothing()
+        public void BadInputChangesNothingAndTheWindowGoesOn()
         {
             StringWriter log = new StringWriter();
             Console.SetOut(log);
-            Run("load", "level 1 5 bgeL0", "type Brush Size:|big", "frame", "type Load Terrain|missing", "frame", "click Load Terrain", "frame");
-            Assert.Contains("FormatException", log.ToString());
-            Assert.Contains("FileNotFoundException", log.ToString());
+            Run("load", "level 1 5 bgeL0", "type Brush Size:|", "click Change To Height Brush", "frame", "type Load Terrain|missing", "frame", "click Load Terrain", "frame");
+            Assert.DoesNotContain("FormatException", log.ToString());
             Assert.Equal(5, Mod().brushSize);
+            Assert.Equal(2, Mod().brushType);
             Assert.All(Samples("0 0 330 330"), s => Assert.Equal("0.500", s));
         }
     }
