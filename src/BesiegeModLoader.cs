@@ -1,4 +1,3 @@
-using BesiegeDeformation;
 using System;
 using UnityEngine;
 using spaar.ModLoader;
@@ -9,9 +8,9 @@ namespace BesiegeDeformation
     /// Mod Loader entry point. It creates the host object that carries the deformation behaviour
     /// and removes it again on unload.
     /// </summary>
-    public class BesiegeModLoader : spaar.ModLoader.Mod
+    public class BesiegeModLoader : Mod
     {
-        public GameObject temp;
+        public GameObject hostObject;
 
         public override string Name
         {
@@ -40,16 +39,16 @@ namespace BesiegeDeformation
 
         public override void OnLoad()
         {
-            temp = new GameObject();
-            temp.AddComponent<BesiegeDeformationMod>();
+            hostObject = new GameObject();
+            hostObject.AddComponent<BesiegeDeformationMod>();
             // Keeps the host object alive across scene loads, so OnLevelWasLoaded and Update keep
             // running between levels.
-            UnityEngine.Object.DontDestroyOnLoad(temp);
+            UnityEngine.Object.DontDestroyOnLoad(hostObject);
         }
         public override void OnUnload()
         {
             // Destroying the host object also removes its BesiegeDeformationMod component.
-            UnityEngine.Object.Destroy(temp);
+            UnityEngine.Object.Destroy(hostObject);
         }
     }
 }
